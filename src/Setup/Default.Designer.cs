@@ -36,7 +36,7 @@ namespace Setup
             this.btnNext = new System.Windows.Forms.Button();
             this.lvPageInfo = new System.Windows.Forms.ListView();
             this.setupPanel = new System.Windows.Forms.Panel();
-            this.gradientPanel1 = new Setup.GradientPanel();
+            this.gradientPanel1 = new GradientPanel();
             this.pbsmcLogo = new System.Windows.Forms.PictureBox();
             this.lblHeadline1 = new System.Windows.Forms.Label();
             this.lblHeadline2 = new System.Windows.Forms.Label();
