@@ -192,7 +192,7 @@ namespace Setup.Pages
                 // Forward slashes become backslashes so the paths written into the script use
                 // Windows separators.
                 String _processFile = Application.ExecutablePath.Replace("/", "\\"); 
-                String _processFolder = Path.GetDirectoryName(_processFile);
+                String _processFolder = Path.GetDirectoryName(Application.ExecutablePath).Replace("/", "\\");
                 
                 StreamWriter _streamWriter = new StreamWriter(_cmdFile);
                 _streamWriter.WriteLine("@ECHO OFF");
