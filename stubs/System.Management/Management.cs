@@ -1,7 +1,8 @@
 // Stand-in for WMI (System.Management), whose Mono copy throws NotImplementedException: the members
 // that ManagementProvider, SystemInfo, SCCM2012Info and FLibConverter call. Win32_OperatingSystem
-// in root\cimv2 is answered from this machine. A class or instance it does not hold throws, as WMI
-// does. Every instance keeps its class and namespace in __CLASS and __NAMESPACE, as WMI's do.
+// in root\cimv2 is answered from this machine; other instances come from the XML repository file
+// that the environment variable WMI_REPOSITORY names. A class or instance it does not hold throws,
+// as WMI does. Every instance keeps its class and namespace in __CLASS and __NAMESPACE, as WMI's do.
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,6 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 
 namespace System.Management
 {
@@ -312,6 +314,31 @@ namespace System.Management
             os["OSLanguage"] = (uint)CultureInfo.InstalledUICulture.LCID;
             os["OSArchitecture"] = Environment.Is64BitOperatingSystem ? "64-bit" : "32-bit";
             yield return os;
+
+            string repository = Environment.GetEnvironmentVariable("WMI_REPOSITORY");
+            if (!string.IsNullOrEmpty(repository))
+            {
+                foreach (XElement instance in XDocument.Load(repository).Root.Elements("instance"))
+                    yield return Read(instance);
+            }
+        }
+
+        /// <summary>
+        /// Reads &lt;instance namespace="root\x" class="C"&gt; with &lt;property name="P"&gt; elements.
+        /// A property holds text, an array of strings (&lt;value&gt; elements) or an array of
+        /// embedded objects (&lt;instance&gt; elements).
+        /// </summary>
+        private static Dictionary<string, object> Read(XElement instance)
+        {
+            Dictionary<string, object> values = NewInstance((string)instance.Attribute("namespace"), (string)instance.Attribute("class"));
+            foreach (XElement property in instance.Elements("property"))
+            {
+                List<XElement> items = property.Elements().ToList();
+                values[(string)property.Attribute("name")] = items.Count == 0 ? property.Value
+                    : items[0].Name == "value" ? (object)items.Select(item => item.Value).ToArray()
+                    : items.Select(item => new ManagementBaseObject(Read(item))).ToArray();
+            }
+            return values;
         }
     }
 }
