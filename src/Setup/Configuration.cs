@@ -79,7 +79,7 @@ namespace Setup
             if (type.IsArray)
                 return IsPermittedType(type.GetElementType());
             if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) ||
-                type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid))
+                type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid) || type == typeof(Version))
                 return true;
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {

@@ -95,12 +95,15 @@ namespace Setup.Tests
         [Fact]
         public void SaveThenLoadKeepsValuesAndBinderRefusesOtherTypes()
         {
-            Configuration saved = SaveConfiguration();
+            Configuration saved = new Configuration { ApplicationName = "Demo App", ApplicationVersion = "2.1", SystemInfo = new SystemInfo() };
+            Assert.True(saved.Save(WizardHost.ConfigurationFile));
             Configuration loaded = Configuration.Load(WizardHost.ConfigurationFile);
             Assert.Equal("Demo App", loaded.ApplicationName);
             Assert.Equal("2.1", loaded.ApplicationVersion);
             Assert.Equal(saved.Manufacturer, loaded.Manufacturer);
             Assert.Empty(loaded.FileList);
+            Assert.Equal(saved.SystemInfo.Caption, loaded.SystemInfo.Caption);
+            Assert.Equal(saved.SystemInfo.Version, loaded.SystemInfo.Version);
 
             using (FileStream stream = File.Create(WizardHost.ConfigurationFile))
                 new BinaryFormatter().Serialize(stream, new Hashtable { { "ApplicationName", "x" } });
