@@ -23,9 +23,9 @@ namespace Setup.Tests
             File.Delete(WizardHost.ConfigurationFile);
         }
 
-        private static Configuration SaveConfiguration()
+        private static Configuration SaveConfiguration(SystemInfo systemInfo = null)
         {
-            Configuration configuration = new Configuration { ApplicationName = "Demo App", ApplicationVersion = "2.1" };
+            Configuration configuration = new Configuration { ApplicationName = "Demo App", ApplicationVersion = "2.1", SystemInfo = systemInfo };
             Assert.True(configuration.Save(WizardHost.ConfigurationFile));
             return configuration;
         }
@@ -95,8 +95,7 @@ namespace Setup.Tests
         [Fact]
         public void SaveThenLoadKeepsValuesAndBinderRefusesOtherTypes()
         {
-            Configuration saved = new Configuration { ApplicationName = "Demo App", ApplicationVersion = "2.1", SystemInfo = new SystemInfo() };
-            Assert.True(saved.Save(WizardHost.ConfigurationFile));
+            Configuration saved = SaveConfiguration(new SystemInfo());
             Configuration loaded = Configuration.Load(WizardHost.ConfigurationFile);
             Assert.Equal("Demo App", loaded.ApplicationName);
             Assert.Equal("2.1", loaded.ApplicationVersion);
