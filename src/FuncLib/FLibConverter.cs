@@ -375,10 +375,11 @@ namespace FuncLib {
                 StringBuilder sb = new StringBuilder();
 
                 for (int i = 0; i < str.Length; i++) {
-                    // Each character's code is written in lower-case hex without padding, so the
-                    // example input 2" becomes "32" then "22", i.e. "3222". A null input throws on
-                    // str.Length and returns null; an empty input returns an empty string.
-                    sb.Append(Convert.ToInt32(str[i]).ToString("x"));
+                    // Each character's code is written as two lower-case hex digits, so the
+                    // example input 2" becomes "32" then "22", i.e. "3222", and a newline "0a". A
+                    // null input throws on str.Length and returns null; an empty input returns an
+                    // empty string.
+                    sb.Append(Convert.ToInt32(str[i]).ToString("x2"));
                 }
                 return sb.ToString();
             } catch {

@@ -94,7 +94,7 @@ namespace FuncLib {
 
             // ********  RegEx Pattern: Function()  that is not enexted in parenthesis
             MatchCollection matches = Regex.Matches(StringValue
-                , FunctionName + @"\(.*?\)"
+                , @"\b" + FunctionName + @"\(.*?\)"
                 , RegexOptions.IgnoreCase);
 
             // ********* Add list because we have found matches
@@ -105,7 +105,8 @@ namespace FuncLib {
             // ******* Iterate and replace all function calls with their parameter lists.
             foreach (Match m in matches) {
                 // FunctionName goes into the pattern unescaped, so any regex metacharacters in it
-                // act as pattern syntax. The lazy .*? stops at the first closing parenthesis, and
+                // act as pattern syntax; the leading \b keeps it from matching the end of a longer
+                // name such as "MyUpper(". The lazy .*? stops at the first closing parenthesis, and
                 // skipping the name and its opening parenthesis leaves the parameters plus the
                 // trailing ')'. For example, in "x + Upper(a,b)" with "upper", the match is
                 // "Upper(a,b)", the substring is "a,b)" and TrimEnd leaves "a,b".
@@ -130,10 +131,10 @@ namespace FuncLib {
         /// </summary>
         /// <returns>Returns the current application name.</returns>
         public static string GetApplicationName() {
-            // GetExecutingAssembly returns the assembly that contains this code, so the title is
-            // this library's own AssemblyTitle; if that attribute is missing, at is null and the
-            // next line throws NullReferenceException.
-            Assembly a = Assembly.GetExecutingAssembly();
+            // The title is the running program's AssemblyTitle, or this library's own where no
+            // program assembly is known (as under ASP.NET); if that attribute is missing, at is
+            // null and the next line throws NullReferenceException.
+            Assembly a = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
             AssemblyTitleAttribute at
                 = (AssemblyTitleAttribute)Attribute.GetCustomAttribute(a, typeof(AssemblyTitleAttribute));
             return at.Title;
@@ -146,7 +147,7 @@ namespace FuncLib {
         /// </summary>
         /// <returns>Returns the current application name and version.</returns>
         public static string GetApplicationInfo() {
-            Assembly a = Assembly.GetExecutingAssembly();
+            Assembly a = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
             AssemblyTitleAttribute at
                 = (AssemblyTitleAttribute)Attribute.GetCustomAttribute(a, typeof(AssemblyTitleAttribute));
             // The result is the title, a space, then the four-part assembly version; the same
@@ -267,6 +268,7 @@ namespace FuncLib {
                 if ((temp.Length) == 1) { temp = "0" + temp; }
                 hash = hash + temp;
             }
+            cryptoTransformSHA1.Dispose();
             return hash;
         }
         #endregion
@@ -319,6 +321,7 @@ namespace FuncLib {
                 if (rk != null) {
                     string processorArchitecture = (string)rk.GetValue("PROCESSOR_ARCHITECTURE");
                     rk.Close();
+                    remoteKey.Close();
 
                     if (processorArchitecture.ToUpper() == "X86") {
                         return false;
@@ -328,6 +331,7 @@ namespace FuncLib {
                     }
                 }
                 else {
+                    remoteKey.Close();
                     return false;
                 }
             } catch (Exception) {

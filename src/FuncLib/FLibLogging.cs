@@ -109,8 +109,8 @@ namespace FuncLib {
         /// </summary>
         private string m_EventLogName = "Application";
         /// <summary>
-        /// The source name defaults to the library assembly's title, which is the same value used
-        /// for the default log file name.
+        /// The source name defaults to the application assembly's title, which is the same value
+        /// used for the default log file name.
         /// </summary>
         private string m_EventLogSource = FLibHelper.GetApplicationName();
         /// <summary>
@@ -422,11 +422,9 @@ namespace FuncLib {
         public void LogEvent(string FunctionName, string Message, string StackTrace, FLibErrorLevels Level) {
 
            try {
-               // If either the file level or the event level is None, or logging is disabled, the
-               // method returns before WriteLogFile, so an event level of None also stops all file
-               // output.
-               if ((m_LoggingLevel == FLibLoggingLevels.None) 
-                  || (m_EventLoggingLevel == FLibLoggingLevels.None) || DisableLogging == true) {
+               // If logging is disabled, the method returns before WriteLogFile; a level of None
+               // keeps entries out of its own destination only.
+               if (DisableLogging == true) {
                   // Not running, so return immediately
                   return;
                }
@@ -439,8 +437,7 @@ namespace FuncLib {
                }
 
                // The event-log filter lets only Error through at Errors, Error and Warning at
-               // ErrorsAndWarnings, and every level at Full. The switch below also checks the file
-               // level, so an Information entry needs both levels at Full to reach the event log.
+               // ErrorsAndWarnings, and every level at Full.
                if( (m_EventLoggingLevel == FLibLoggingLevels.Errors && Level == FLibErrorLevels.Error) 
                   || (m_EventLoggingLevel == FLibLoggingLevels.ErrorsAndWarnings 
                     && (Level == FLibErrorLevels.Error || Level == FLibErrorLevels.Warning)) 
@@ -494,13 +491,13 @@ namespace FuncLib {
                   // Writing into the Log
                   switch(Level) {
                       case FLibErrorLevels.Information:
-                          if(m_LoggingLevel == FLibLoggingLevels.Full) {
+                          if(m_EventLoggingLevel == FLibLoggingLevels.Full) {
                               oEventLog.WriteEntry(Message, EventLogEntryType.Information);
                           }
                           break;
                       case FLibErrorLevels.Warning:
-                          if(m_LoggingLevel == FLibLoggingLevels.ErrorsAndWarnings 
-                             || m_LoggingLevel == FLibLoggingLevels.Full) {
+                          if(m_EventLoggingLevel == FLibLoggingLevels.ErrorsAndWarnings 
+                             || m_EventLoggingLevel == FLibLoggingLevels.Full) {
                               oEventLog.WriteEntry(Message, EventLogEntryType.Warning);
                           }
                           break;
@@ -513,6 +510,7 @@ namespace FuncLib {
                           oEventLog.WriteEntry(Message, EventLogEntryType.Error);
                           break;
                   }
+                  oEventLog.Dispose();
                }
            } catch {
                // Ignore because if we don't have delete/write permissions, then we cannot log
@@ -636,10 +634,10 @@ namespace FuncLib {
                   }
 
                   // Now write the line into the file.
-                  StreamWriter sw = new StreamWriter(this.Logfile, true);
-                  sw.Write(sLogEntry);
-                  sw.Flush();
-                  sw.Close();
+                  using (StreamWriter sw = new StreamWriter(this.Logfile, true)) {
+                      sw.Write(sLogEntry);
+                      sw.Flush();
+                  }
             } catch {
                 // On an error state, there isn't a great way to notify the user that there
                 // is a problem because that could cause the program to completely crash.  

@@ -78,15 +78,18 @@ namespace FuncLib
         }
         /// <summary>
         /// Scans the parent's ChildNodes for this exact node by reference and returns a 1-based
-        /// index to match XPath positions; the cost grows with the number of siblings at each
-        /// level.
+        /// index to match XPath positions, not counting an XML declaration or document type, which
+        /// XPath does not see; the cost grows with the number of siblings at each level.
         /// </summary>
         private static Int32 GetNodePosition(XmlNode xmlNode)
         {
+            Int32 skipped = 0;
             for (Int32 i = 0; i < xmlNode.ParentNode.ChildNodes.Count; i++)
             {
+                if (xmlNode.ParentNode.ChildNodes[i] is XmlDeclaration || xmlNode.ParentNode.ChildNodes[i] is XmlDocumentType)
+                    skipped++;
                 if (xmlNode.ParentNode.ChildNodes[i] == xmlNode)
-                    return i + 1;
+                    return i + 1 - skipped;
             }
             throw new System.InvalidOperationException("Child xmlNode somehow not found in its parent's ChildNodes property.");
         }
@@ -368,8 +371,8 @@ namespace FuncLib
         }
         /// <summary>
         /// Rewrites the first node matched by xPath. Without CData, a null or empty value replaces
-        /// the node with a new empty element of the same name, appended as the parent's last child,
-        /// which drops its children and attributes and moves it to the end of its siblings. Any
+        /// the node in place with a new empty element of the same name, which drops its children
+        /// and attributes. Any
         /// other value replaces the node's content with that text. With CData, the value is
         /// appended as a CDATA section after the existing content. Unlike XMLNodeAdd, only
         /// attribute values are unescaped here.
@@ -402,15 +405,13 @@ namespace FuncLib
                     {
                         if (String.IsNullOrEmpty(xNodeValue))
                         {
-                            // The old node is detached by RemoveChild, so xNode is looked up again
-                            // to reach the replacement element.
+                            // The old node is detached by ReplaceChild, so xNode is set to the
+                            // replacement element that takes its place.
                             XmlNode _targetNode = xDoc.SelectSingleNode(xPath);
                             XmlNode _parentNode = _targetNode.ParentNode;
 
-                            _parentNode.RemoveChild(_targetNode);
-                            _parentNode.AppendChild(xDoc.CreateElement(_targetNode.Name));
-
-                            xNode = xDoc.SelectSingleNode(xPath);
+                            xNode = xDoc.CreateElement(_targetNode.Name);
+                            _parentNode.ReplaceChild(xNode, _targetNode);
                         }
                         else
                         {

@@ -67,7 +67,7 @@ namespace Setup.Tests
             Assert.Equal("2,3", LoggedTypes(l => l.LoggingLevel = FLibLoggingLevels.ErrorsAndWarnings));
             Assert.Equal("3", LoggedTypes(l => l.LoggingLevel = FLibLoggingLevels.Errors));
             Assert.Null(LoggedTypes(l => l.LoggingLevel = FLibLoggingLevels.None));
-            Assert.Null(LoggedTypes(l => l.EventLoggingLevel = FLibLoggingLevels.None));
+            Assert.Equal("1,2,3", LoggedTypes(l => l.EventLoggingLevel = FLibLoggingLevels.None));
             Assert.Null(LoggedTypes(l => l.DisableLogging = true));
         }
 
@@ -113,6 +113,12 @@ namespace Setup.Tests
                 Assert.Equal("FuncLibTestSource", entry.Source);
                 Assert.Equal(EventLogEntryType.Error, entry.EntryType);
                 Assert.Equal("Fn ==> failed", entry.Message);
+
+                logging.LoggingLevel = FLibLoggingLevels.None;
+                logging.EventLoggingLevel = FLibLoggingLevels.ErrorsAndWarnings;
+                logging.LogEvent("Fn", "careful", FLibErrorLevels.Warning);
+                entry = new EventLog("FuncLibTestLog").Entries.Cast<EventLogEntry>().Last();
+                Assert.Equal(EventLogEntryType.Warning, entry.EntryType);
             }
             finally
             {

@@ -43,7 +43,7 @@ namespace Setup.Tests
             Assert.True(FLibXML.XMLNodeModify(ref doc, File, "c", true));
             Assert.Equal("<File name=\"b\">z<![CDATA[c]]></File>", doc.SelectSingleNode(File).OuterXml);
             Assert.True(FLibXML.XMLNodeModify(ref doc, File, "", new[] { "k=2" }, false));
-            Assert.Equal("<Files><Other /><File k=\"2\" /></Files>", doc.SelectSingleNode("/Config/Files").OuterXml);
+            Assert.Equal("<Files><File k=\"2\" /><Other /></Files>", doc.SelectSingleNode("/Config/Files").OuterXml);
             Assert.False(FLibXML.XMLNodeModify(ref doc, "/Nope", "v"));
 
             XmlDocument other = Load("<x k=\"3\" extra=\"e\" />");
@@ -57,6 +57,10 @@ namespace Setup.Tests
             Assert.False(FLibXML.XMLNodeDelete(ref doc, "/Config/Files", "File"));
             Assert.False(FLibXML.XMLNodeDelete(ref doc, "/Nope", "Other"));
             Assert.Equal("<Config><Files><Other /></Files></Config>", doc.OuterXml);
+
+            XmlDocument twins = Load("<Files><File name=\"a\" /><File name=\"b\" /></Files>");
+            Assert.True(FLibXML.XMLNodeModify(ref twins, "/Files/File[1]", "", new[] { "k=2" }, false));
+            Assert.Equal("<Files><File k=\"2\" /><File name=\"b\" /></Files>", twins.OuterXml);
         }
 
         [Fact]
@@ -95,6 +99,10 @@ namespace Setup.Tests
             Assert.Equal("/node()[1]/node()[1]/node()[1]/node()[2]", FLibXML.GetXPath(b));
             Assert.Same(b, doc.SelectSingleNode(FLibXML.GetXPath(b)));
             Assert.Equal("/node()[1]/node()[1]/node()[1]/@name", FLibXML.GetXPath(b.ParentNode.Attributes["name"]));
+
+            doc = Load("<?xml version=\"1.0\"?><!DOCTYPE Config><!-- c --><Config><b /></Config>");
+            b = doc.SelectSingleNode("/Config/b");
+            Assert.Same(b, doc.SelectSingleNode(FLibXML.GetXPath(b)));
         }
     }
 }

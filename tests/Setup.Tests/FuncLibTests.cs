@@ -50,6 +50,7 @@ namespace Setup.Tests
             Assert.Null(FLibConverter.HexStringToString("322"));
             Assert.Null(FLibConverter.HexStringToString("zz"));
             Assert.Null(FLibConverter.StringToHexString(null));
+            Assert.Equal("a\nb", FLibConverter.HexStringToString(FLibConverter.StringToHexString("a\nb")));
 
             Assert.Equal(42, FLibConverter.StringToInt32("42"));
             Assert.Equal(0, FLibConverter.StringToInt32("1.5"));
@@ -123,6 +124,7 @@ namespace Setup.Tests
             Assert.Equal("x + a,b - a,b", FLibHelper.ExludeFunctionCalls("x + Upper(a,b) - upper(a,b)", "upper", out excluded));
             Assert.Equal(new[] { "A,B", "A,B" }, excluded);
             Assert.Equal("x", FLibHelper.ExludeFunctionCalls("x", "upper", out excluded));
+            Assert.Equal("MyUpper(a) + b", FLibHelper.ExludeFunctionCalls("MyUpper(a) + upper(b)", "upper"));
             Assert.Null(excluded);
             Assert.Equal("FuncLib", FLibHelper.GetApplicationName());
             Assert.Equal("FuncLib 1.0.0.0", FLibHelper.GetApplicationInfo());
