@@ -132,12 +132,12 @@ namespace FuncLib {
         /// <returns>Returns the current application name.</returns>
         public static string GetApplicationName() {
             // The title is the running program's AssemblyTitle, or this library's own where no
-            // program assembly is known (as under ASP.NET); if that attribute is missing, at is
-            // null and the next line throws NullReferenceException.
+            // program assembly is known (as under ASP.NET); an assembly without that attribute
+            // gives its assembly name instead.
             Assembly a = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
             AssemblyTitleAttribute at
                 = (AssemblyTitleAttribute)Attribute.GetCustomAttribute(a, typeof(AssemblyTitleAttribute));
-            return at.Title;
+            return at == null ? a.GetName().Name : at.Title;
         }
         #endregion
 
@@ -152,7 +152,7 @@ namespace FuncLib {
                 = (AssemblyTitleAttribute)Attribute.GetCustomAttribute(a, typeof(AssemblyTitleAttribute));
             // The result is the title, a space, then the four-part assembly version; the same
             // missing-title rule applies.
-            return at.Title + " " + a.GetName().Version;
+            return (at == null ? a.GetName().Name : at.Title) + " " + a.GetName().Version;
         }
         #endregion
 
