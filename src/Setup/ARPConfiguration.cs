@@ -86,7 +86,8 @@ namespace Setup
 
         /// <summary>
         /// Copies the entry's values into the properties. Returns false, leaving the properties
-        /// unchanged, when the key is found in no searched view or when ARPInfoException is set.
+        /// unchanged, when the key is found in no searched view or when the lookup sets
+        /// ARPInfoException.
         /// </summary>
         public bool Load(string productGuid)
         {
@@ -116,6 +117,7 @@ namespace Setup
                 UninstallString = productKey.GetValue("UninstallString", string.Empty).ToString();
                 URLInfoAbout = productKey.GetValue("URLInfoAbout", string.Empty).ToString();
                 URLUpdateInfo = productKey.GetValue("URLUpdateInfo", string.Empty).ToString();
+                productKey.Close();
             }
             catch (Exception ex)
             {
@@ -144,7 +146,9 @@ namespace Setup
 
                 // baseKey is the view in which GetUninstallKey found the entry, so on a 64-bit
                 // system the 32-bit copy is deleted when one exists, and the 64-bit one otherwise.
+                productKey.Close();
                 baseKey.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + productGuid);
+                baseKey.Close();
             }
             catch (Exception ex)
             {
@@ -220,6 +224,7 @@ namespace Setup
             try
             {
                 m_ProductGuid = productGuid;
+                ARPInfoException = null;
 
                 if (m_SystemInfo.SystemInfoException != null)
                     throw m_SystemInfo.SystemInfoException;

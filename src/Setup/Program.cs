@@ -22,8 +22,9 @@ namespace Setup
                 WindowsPrincipal principal = new WindowsPrincipal(identity);
                 Boolean isAdmin = principal.IsInRole(WindowsBuiltInRole.Administrator);
 
-                // Check if the user account has write privileges to the Program Files (x86) folder.
-                if(!isAdmin || !CanWriteToProgramFiles())
+                // Check if the user account has write privileges to the Program Files (x86) folder;
+                // a process that was already relaunched with -Elevated is not relaunched again.
+                if((!isAdmin || !CanWriteToProgramFiles()) && !FuncLib.FLibCMD.CheckForCommandLineKey(Environment.GetCommandLineArgs(), "Elevated", false))
                 {
                   string aFileName;
 
@@ -39,6 +40,7 @@ namespace Setup
                   ProcessStartInfo psinfo = new ProcessStartInfo(aFileName); 
                   psinfo.UseShellExecute = true;
                   psinfo.Verb = "runas";
+                  psinfo.Arguments = "-Elevated";
 
                   try
                   {

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Data.SqlClient;
 
 namespace Setup
 {
@@ -129,7 +130,7 @@ namespace Setup
         }
         else
         {
-          aConnStr = String.Format("Server={0};Database=master;UID={1};PWD={2}", serverName, username, password);
+          aConnStr = new SqlConnectionStringBuilder { DataSource = serverName, InitialCatalog = "master", UserID = username, Password = password }.ConnectionString;
         }
 
         String aError;

@@ -319,6 +319,7 @@ namespace Setup
       {
         Ping aPing = new Ping();
         PingReply aPingReply = aPing.Send(m_ComputerName, 3000);
+        aPing.Dispose();
         if (aPingReply != null)
         {
           return aPingReply.Status;

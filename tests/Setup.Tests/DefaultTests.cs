@@ -1,9 +1,11 @@
 using System;
 using System.Collections;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading;
 using System.Windows.Forms;
 using FuncLib;
 using Setup;
@@ -75,6 +77,42 @@ namespace Setup.Tests
             Assert.Contains("Setup - Error", message);
             Assert.Contains("Configuration file not found.", message);
             Assert.Null(Default.configuration);
+        }
+
+        // The built program beside the tests, where its stand-ins lie, not xunit's shadow copy.
+        private static readonly string BuiltProgram = new Uri(typeof(Default).Assembly.CodeBase).LocalPath;
+
+        private static int[] RunningWizards()
+        {
+            return Directory.GetDirectories("/proc").Where(d => char.IsDigit(Path.GetFileName(d)[0]))
+                .Where(d => { try { return File.ReadAllText(d + "/cmdline").Contains(BuiltProgram); } catch (IOException) { return false; } })
+                .Select(d => int.Parse(Path.GetFileName(d))).ToArray();
+        }
+
+        [Fact]
+        public void RelaunchWhenTheWriteTestFailsHappensOnce()
+        {
+            File.Delete(WizardHost.ConfigurationFile);
+            try
+            {
+                // Root is an administrator here; the write test fails in /proc, where nothing can be written.
+                ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + BuiltProgram + "\"") { WorkingDirectory = "/proc", UseShellExecute = false };
+                Assert.True(Process.Start(start).WaitForExit(30000));
+                Thread.Sleep(3000);
+                int[] relaunched = RunningWizards();
+                Thread.Sleep(2000);
+                Assert.Single(relaunched);
+                Assert.Equal(relaunched, RunningWizards());
+            }
+            finally
+            {
+                for (int quiet = 0; quiet < 3; quiet = RunningWizards().Length == 0 ? quiet + 1 : 0)
+                {
+                    foreach (int id in RunningWizards())
+                        try { Process.GetProcessById(id).Kill(); } catch (Exception) { }
+                    Thread.Sleep(200);
+                }
+            }
         }
 
         [Fact]

@@ -35,10 +35,15 @@ namespace Setup.Tests
 
             Default wizard = null;
             ProgressBar bar = null;
+            int seen = 0;
+            string[] scripts = Directory.GetFiles(Path.GetTempPath(), "*.cmd");
             WizardHost.Run(form =>
             {
                 wizard = form;
                 bar = (ProgressBar)form.Controls.Find("progressBar", true).Single();
+                Timer during = new Timer { Interval = 50 };
+                during.Tick += delegate { during.Stop(); seen = bar.Value; };
+                during.Start();
                 form.btnNext.PerformClick();
             });
 
@@ -49,8 +54,10 @@ namespace Setup.Tests
             Assert.False(File.Exists(WizardHost.ConfigurationFile));
             Assert.True(wizard.IsDisposed);
             Assert.Equal(new[] { 5, 6 }, new[] { bar.Value, bar.Maximum });
+            // Messages are handled between entries, so the window redraws while the removal runs.
+            Assert.InRange(seen, 1, 4);
             // cmd.exe is kept off PATH, so SelfDelete's script stays unrun: it removes the program's folder.
-            string script = Path.Combine(Path.GetTempPath(), new Guid() + ".cmd");
+            string script = Directory.GetFiles(Path.GetTempPath(), "*.cmd").Except(scripts).Single();
             Assert.Contains("RD \"" + Path.GetDirectoryName(Application.ExecutablePath).Replace('/', '\\') + "\" /S /Q", File.ReadAllText(script));
             File.Delete(script);
         }

@@ -48,8 +48,8 @@ namespace Setup.Pages
 			m_Default.btnNext.Visible = false;
             m_Default.btnClose.Visible = false;
 
-			// Handles pending messages once so the hidden buttons and the page are redrawn before
-			// the removal blocks the UI thread.
+			// Handles pending messages so the hidden buttons and the page are redrawn before the
+			// removal starts; each list entry below handles them again to redraw the progress.
 			Application.DoEvents();
 
 			// Perform uninstallation here ...
@@ -93,6 +93,7 @@ namespace Setup.Pages
                     {
                     }
 
+                    Application.DoEvents();
                     Thread.Sleep(100);
                 }
 
@@ -138,6 +139,7 @@ namespace Setup.Pages
                     {
                     }
 
+                    Application.DoEvents();
                     Thread.Sleep(100);
                 }
 
@@ -187,7 +189,7 @@ namespace Setup.Pages
             {
                 // Keeping the script in the temp folder places it outside the folder the script
                 // removes.
-                String _cmdFile = Path.Combine(Path.GetTempPath(), new Guid() + ".cmd");
+                String _cmdFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cmd");
 
                 // Forward slashes become backslashes so the paths written into the script use
                 // Windows separators.
