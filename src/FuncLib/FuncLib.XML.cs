@@ -372,10 +372,9 @@ namespace FuncLib
         /// <summary>
         /// Rewrites the first node matched by xPath. Without CData, a null or empty value replaces
         /// the node in place with a new empty element of the same name, which drops its children
-        /// and attributes. Any
-        /// other value replaces the node's content with that text. With CData, the value is
-        /// appended as a CDATA section after the existing content. Unlike XMLNodeAdd, only
-        /// attribute values are unescaped here.
+        /// and attributes. Any other value replaces the node's content with that text. With CData,
+        /// the value is appended as a CDATA section after the existing content. Unlike XMLNodeAdd,
+        /// only attribute values are unescaped here.
         /// </summary>
         public static Boolean XMLNodeModify(ref XmlDocument xDoc, String xPath, String xNodeValue, String[] xNodeAttributes, Boolean CData)
         {
