@@ -2,7 +2,7 @@
  * Holds the installation settings that the wizard loads from a binary file and shows as text. Load
  * deserializes a Configuration with BinaryFormatter through MySerializationBinder, which resolves
  * each type name the stream asks for and rejects any outside a fixed list; Save writes the object
- * back without a binder. ReplpaceTokens fills placeholders in page texts from the settings, and
+ * back without a binder. ReplaceTokens fills placeholders in page texts from the settings, and
  * GetSummaryTreeNodes builds a tree describing them. Both file methods log failures through
  * Default.flibProvider, so that provider must exist before either runs.
  */
@@ -154,7 +154,7 @@ namespace Setup
         /// strValue throws. Example: "{APPLICATIONNAME} {APPLICATIONVERSION}" with App and 2.1
         /// gives "App 2.1".
         /// </summary>
-        public string ReplpaceTokens(string strValue)
+        public string ReplaceTokens(string strValue)
         {
             strValue = strValue.Replace("{PRODUCTGUID}", ProductGUID);
             strValue = strValue.Replace("{APPLICATIONNAME}", ApplicationName);

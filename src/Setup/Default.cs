@@ -114,7 +114,7 @@ namespace Setup
             setupPanel.Controls.Add(lvItem.SetupControl);
 
             lblHeadline1.Text = lvItem.Headline1;
-            lblHeadline2.Text = configuration.ReplpaceTokens(lvItem.Headline2);
+            lblHeadline2.Text = configuration.ReplaceTokens(lvItem.Headline2);
 
             lvPageInfo.Items.Add(lvItem);
 
@@ -126,7 +126,7 @@ namespace Setup
             ListViewItemEx lvItem = new ListViewItemEx();
             lvItem.Headline1 = headline1;
             // Tokens are replaced once here, so btnNext_Click can show Headline2 as stored.
-            lvItem.Headline2 = configuration.ReplpaceTokens(headline2);
+            lvItem.Headline2 = configuration.ReplaceTokens(headline2);
             lvItem.SetupControl = control;
             lvItem.SetupControl.Dock = DockStyle.Fill;
             lvItem.SetupControl.Visible = false;

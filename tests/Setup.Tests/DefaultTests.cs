@@ -149,11 +149,11 @@ namespace Setup.Tests
         }
 
         [Fact]
-        public void ReplpaceTokensFillsEachTokenAndDropsNullOnes()
+        public void ReplaceTokensFillsEachTokenAndDropsNullOnes()
         {
             Configuration configuration = new Configuration { ApplicationName = "App", ApplicationVersion = "2.1", ProductGUID = "{G}" };
             Assert.Equal("App 2.1 {G} weldeDor http://www.weldedor.example http://www.weldedor.example/support ",
-                configuration.ReplpaceTokens("{APPLICATIONNAME} {APPLICATIONVERSION} {PRODUCTGUID} {MANUFACTURER} {MANUFACTURERURL} {MANUFACTURERSUPPORTURL} {APPLICATIONCAMELCASENAME}"));
+                configuration.ReplaceTokens("{APPLICATIONNAME} {APPLICATIONVERSION} {PRODUCTGUID} {MANUFACTURER} {MANUFACTURERURL} {MANUFACTURERSUPPORTURL} {APPLICATIONCAMELCASENAME}"));
         }
     }
 }

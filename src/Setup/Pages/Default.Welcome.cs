@@ -1,6 +1,6 @@
 /*
  * Welcome page of the wizard. On load it passes its headline and body text through
- * Default.configuration.ReplpaceTokens, so tokens such as {APPLICATIONNAME} are filled in. It also
+ * Default.configuration.ReplaceTokens, so tokens such as {APPLICATIONNAME} are filled in. It also
  * enables the owner's Next button and makes it the form's AcceptButton, so Enter moves to the next
  * page.
  */
@@ -34,8 +34,8 @@ namespace Setup.Pages
         /// </summary>
         private void Welcome_Load(object sender, EventArgs e)
         {
-            lblHeadline.Text = Default.configuration.ReplpaceTokens(lblHeadline.Text);
-            lblText.Text = Default.configuration.ReplpaceTokens(lblText.Text);
+            lblHeadline.Text = Default.configuration.ReplaceTokens(lblHeadline.Text);
+            lblText.Text = Default.configuration.ReplaceTokens(lblText.Text);
 
             m_Default.btnNext.Enabled = true;
             m_Default.AcceptButton = m_Default.btnNext;
