@@ -322,7 +322,7 @@ namespace FuncLib {
                 // An empty function name is passed because the name is already in the message, so
                 // LogEvent adds no second prefix; the entry still has to pass LogEvent's level
                 // checks.
-                LogEvent(String.Empty, FunctionName + "(" + sParms + ") ==> " + Convert.ToInt32(ReturnCode), FLibErrorLevels.Information);
+                LogEvent(String.Empty, FunctionName + "(" + sParms + ") ==> " + ReturnCode, FLibErrorLevels.Information);
             }
         }
         #endregion

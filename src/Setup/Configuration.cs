@@ -34,9 +34,7 @@ namespace Setup
             Type typeToDeserialize = null;
             try
             {
-                Assembly[] ass = AppDomain.CurrentDomain.GetAssemblies();
-
-                foreach (Assembly a in ass)
+                foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
                 {
                     // FullName begins with the simple name followed by a comma, so the first split
                     // part compares only the name and ignores version, culture and key.
@@ -259,18 +257,18 @@ namespace Setup
 
             if (this.SystemInfo != null)
             {
-                node = (TreeNode)root.Nodes.Add("System");
+                node = root.Nodes.Add("System");
                 node.Nodes.Add("Computer Name: " + this.SystemInfo.ComputerName);
                 node.Nodes.Add("Operating System: " + this.SystemInfo.ToString());
                 node.Nodes.Add("Administrative Rights: " + this.SystemInfo.IsAdministrator.ToString());
             }
 
-            node = (TreeNode)root.Nodes.Add("Destination Location");
+            node = root.Nodes.Add("Destination Location");
             node.Nodes.Add(this.DestinationLocation);
 
             if (this.SqlInfo != null)
             {
-                node = (TreeNode)root.Nodes.Add("SQL Server");
+                node = root.Nodes.Add("SQL Server");
                 node.Nodes.Add("Computer Name: " + this.SqlInfo.ComputerNamePhysicalNetBIOS);
                 node.Nodes.Add("Windows Authentication: " + this.SqlInfo.WindowsAuthentication.ToString());
                 if (!this.SqlInfo.WindowsAuthentication)
@@ -288,7 +286,7 @@ namespace Setup
 
             if (Sccm2012Info != null)
             {
-                node = (TreeNode)root.Nodes.Add("SCCM 2012 Server");
+                node = root.Nodes.Add("SCCM 2012 Server");
                 node.Nodes.Add("Computer Name: " + Sccm2012Info.ComputerName);
                 node.Nodes.Add("Site Code: " + Sccm2012Info.SiteCode);
                 node.Nodes.Add("Site Name: " + Sccm2012Info.SiteName);

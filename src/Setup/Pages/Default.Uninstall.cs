@@ -151,12 +151,9 @@ namespace Setup.Pages
 
                 try 
                 {
-                    var _l1 = new List<String>();
                     // The configuration file is looked up beside the running assembly, not in the
-                    // working directory; combining the one-element list gives that same path.
-                    _l1.Add(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "__Configuration.dat"));
-
-                    File.Delete(Path.Combine(_l1.ToArray()));
+                    // working directory.
+                    File.Delete(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "__Configuration.dat"));
                 }
                 catch 
                 {
