@@ -447,14 +447,14 @@ namespace FuncLib {
                   //This will correct any problem with the EventLogSource
                   //in case it was created in the past under a different
                   //event log name, or not created at all.
-                  string sFunction = "";
+                  string sLogName = "";
 
                   // Check if the source exist, if so, need to verify the Source's Log matches what we want.
                   if(EventLog.SourceExists(this.m_EventLogSource)) {
-                      sFunction = EventLog.LogNameFromSourceName(this.m_EventLogSource, ".");
+                      sLogName = EventLog.LogNameFromSourceName(this.m_EventLogSource, ".");
                       // Log names are compared case-insensitively, and a source registered under
                       // any other log is removed so it can be created again under m_EventLogName.
-                      if(sFunction.ToUpper() != this.m_EventLogName.ToUpper()) {
+                      if(sLogName.ToUpper() != this.m_EventLogName.ToUpper()) {
                           EventLog.DeleteEventSource(this.m_EventLogSource);
                       }
                   }

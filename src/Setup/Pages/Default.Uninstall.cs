@@ -144,10 +144,10 @@ namespace Setup.Pages
                 }
 
                 // Remove Registry entry ...
-                ARPConfiguration _aRPConfiguration = new ARPConfiguration();
+                ARPConfiguration _arpConfiguration = new ARPConfiguration();
                 // This call is outside any inner try, so an exception here skips the configuration
                 // file and SelfDelete and goes straight to the closing code.
-                _aRPConfiguration.Delete(Default.configuration.ProductGUID);
+                _arpConfiguration.Delete(Default.configuration.ProductGUID);
 
                 try 
                 {
