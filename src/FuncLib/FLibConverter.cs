@@ -109,13 +109,13 @@ namespace FuncLib {
         }
         #endregion
 
-        #region DateTimeToIXMEFENDateTime
+        #region DateTimeToISO8601DateTime
         /// <summary>
-        /// Convert a [System.DateTime] object to IXMEFEN DateTime value
+        /// Convert a [System.DateTime] object to ISO 8601 DateTime value
         /// </summary>
         /// <param name="datetime">[System.DateTime] datetime object</param>
-        /// <returns>IXMEFEN DateTime string value</returns>
-        public static string DateTimeToIXMEFENDateTime(DateTime datetime) {
+        /// <returns>ISO 8601 DateTime string value</returns>
+        public static string DateTimeToISO8601DateTime(DateTime datetime) {
             // Each component is zero-padded to a fixed width, so hour 9 and minute 5 become "09"
             // and "05", and the result always has the shape yyyy-MM-dd HH:mm:ss on a 24-hour
             // clock.

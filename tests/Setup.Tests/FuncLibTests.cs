@@ -74,7 +74,7 @@ namespace Setup.Tests
         public void ConverterDatesAndSecureString()
         {
             DateTime date = new DateTime(2024, 3, 7, 9, 5, 1);
-            Assert.Equal("2024-03-07 09:05:01", FLibConverter.DateTimeToIXMEFENDateTime(date));
+            Assert.Equal("2024-03-07 09:05:01", FLibConverter.DateTimeToISO8601DateTime(date));
             Assert.Equal("20240307 09:05:01", FLibConverter.DateTimeToSQLDateTime(date));
             Assert.Equal(date, FLibConverter.StringToDateTime("2024-03-07 09:05:01"));
             Assert.Equal(DateTime.MinValue, FLibConverter.StringToDateTime("no date"));
