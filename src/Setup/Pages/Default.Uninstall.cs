@@ -16,7 +16,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using System.Reflection;
-using System.Collections.Generic;
 
 namespace Setup.Pages
 {
