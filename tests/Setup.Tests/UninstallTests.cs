@@ -41,9 +41,11 @@ namespace Setup.Tests
             {
                 wizard = form;
                 bar = (ProgressBar)form.Controls.Find("progressBar", true).Single();
-                Timer during = new Timer { Interval = 50 };
-                during.Tick += delegate { during.Stop(); seen = bar.Value; };
-                during.Start();
+                // The first "Deleting ..." posts a read of the bar, which runs at the next message handling.
+                Label label = (Label)form.Controls.Find("lblProgressBar", true).Single();
+                EventHandler first = null;
+                first = delegate { label.TextChanged -= first; form.BeginInvoke((MethodInvoker)delegate { seen = bar.Value; }); };
+                label.TextChanged += first;
                 form.btnNext.PerformClick();
             });
 
